@@ -44,7 +44,7 @@ namespace Textpilot.Licensing
 
         private LoadedLicense _loadedLicense;
 
-        private string TPREDIRECTSURL = "http://www.product-site.example/redirects/";
+        private string TPREDIRECTSURL = Environment.GetEnvironmentVariable("TPREDIRECTSURL") ?? "http://www.product-site.example/redirects/";
 
         private string _LICENSE_IS_SYNCED_FILE = "license_is_synced";
         private string _SLI_UP_TO_DATE_FILE = "sli_up_to_date";
@@ -59,6 +59,7 @@ namespace Textpilot.Licensing
             _usersDirectory = usersDirectory;
 
             Initialize();
+            InitUpgradeInfoLink();
         }
 
         private void Initialize()
@@ -622,6 +623,7 @@ namespace Textpilot.Licensing
                 cs.Close();
                 fsWriter.Close();
 
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT) { return; }
                 FileSecurity fsSecurity = File.GetAccessControl(_licenseReadDirectory +
                                                                 "\\emiftelt.tsc");
                 SecurityIdentifier sid =
