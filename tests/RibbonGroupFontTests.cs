@@ -131,7 +131,7 @@ public class RibbonGroupFontTests : IDisposable
         {
             (grow, "10.5", "11"), (grow, "13", "14"), (grow, "14", "16"), (grow, "30", "36"), (grow, "40", "48"), (grow, "50", "72"), (grow, "72", "80"),
             (shrink, "12", "11"), (shrink, "13", "12"), (shrink, "28", "26"), (shrink, "30", "28"), (shrink, "40", "36"), (shrink, "50", "48"),
-            (shrink, "80", "72"),
+            (shrink, "80", "72"), (shrink, "85", "80"), (shrink, "90", "80"), (shrink, "100", "90"),
         };
         foreach (var (tool, from, to) in steps)
         {
@@ -197,6 +197,19 @@ public class RibbonGroupFontTests : IDisposable
             Assert.Equal(from.Length, Text.Selection.Length);
             Assert.Equal("-+" + new string('-', from.Length - 2), Marks(s => s.Bold));
         }
+    }
+
+    [Fact]
+    public void CapitalizeEachWord_StartsAWordOnlyAfterANonLetter()
+    {
+        Text.Text = "hello world";
+        Select(7, 4);
+        Click("Capitalize Each Word");
+        Assert.Equal("hello world", Text.Text);
+
+        Select(6, 5);
+        Click("Capitalize Each Word");
+        Assert.Equal("hello World", Text.Text);
     }
 
     [Fact]

@@ -365,7 +365,7 @@ namespace linglyder
         /// inclusive upper bounds. At 12 or less subtract 1 (12 -&gt; 11). Above 12 up to 28, even
         /// sizes lose 2 and odd sizes lose 1 (28 -&gt; 26, 13 -&gt; 12). 29-36 -&gt; 28, 37-48
         /// -&gt; 36, 49-72 -&gt; 48, 73-80 -&gt; 72. Above 80 the size drops to the multiple of ten
-        /// below the truncated tens (85 -&gt; 70, 90 -&gt; 80).
+        /// below it (85 -&gt; 80, 90 -&gt; 80, 100 -&gt; 90).
         /// </summary>
         private void shrinkFont_ToolClick(object sender, Infragistics.Win.UltraWinToolbars.ToolClickEventArgs e)
         {
@@ -415,7 +415,7 @@ namespace linglyder
                         }
                     default:
                         {
-                            dSize = (int)dSize / 10 * 10 - 10;
+                            dSize = Math.Ceiling(dSize / 10) * 10 - 10;
                             break;
                         }
                 }
@@ -788,12 +788,12 @@ namespace linglyder
         }
 
         /// <summary>
-        /// Position 0 always counts as a word start. Elsewhere, the character at iStart decides the
-        /// result.
+        /// Position 0 always counts as a word start. Elsewhere, the position starts a word when the
+        /// character before it (TextChars[iStart], counted from one) is not a letter.
         /// </summary>
         private bool FirstLetterOfWord(int iStart)
         {
-            return iStart == 0 || Char.IsLetter(this._txTextControl.TextChars[iStart].Char);
+            return iStart == 0 || !Char.IsLetter(this._txTextControl.TextChars[iStart].Char);
         }
 
         /// <summary>
