@@ -266,7 +266,9 @@ public class RibbonGroupFontTests : IDisposable
         dup2(file, 1);
         foreach (Keys key in keys) { Call(Text, "OnKeyDown", new KeyEventArgs(key)); }
         dup2(saved, 1);
-        return File.ReadAllText(path);
+        string spoken = File.ReadAllText(path);
+        File.Delete(path);
+        return spoken;
     }
 
     [Fact]

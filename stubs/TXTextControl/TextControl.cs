@@ -207,9 +207,14 @@ namespace TXTextControl
 
         private void MoveCaret(int position, bool extend)
         {
-            int anchor = extend ? Selection.Anchor : position;
             position = Math.Max(0, Math.Min(position, Chars.Length));
-            Selection.Set(Math.Min(anchor, position), Math.Abs(position - anchor), position);
+            SelectFromTo(extend ? Selection.Anchor : position, position);
+        }
+
+        /// <summary>Selects from the anchor to the caret, in either direction.</summary>
+        private void SelectFromTo(int anchor, int caret)
+        {
+            Selection.Set(Math.Min(anchor, caret), Math.Abs(caret - anchor), caret);
         }
 
         protected override bool IsInputKey(Keys keyData)
@@ -259,21 +264,15 @@ namespace TXTextControl
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Left) { MoveCaretFromAnchor(e.Location); }
+            if (e.Button == MouseButtons.Left) { SelectFromTo(_dragAnchor, HitTest(e.Location)); }
             base.OnMouseMove(e);
         }
 
         /// <summary>The drag sets the selection before MouseUp is raised.</summary>
         protected override void OnMouseUp(MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Left) { MoveCaretFromAnchor(e.Location); }
+            if (e.Button == MouseButtons.Left) { SelectFromTo(_dragAnchor, HitTest(e.Location)); }
             base.OnMouseUp(e);
-        }
-
-        private void MoveCaretFromAnchor(Point point)
-        {
-            int position = HitTest(point);
-            Selection.Set(Math.Min(_dragAnchor, position), Math.Abs(position - _dragAnchor), position);
         }
 
         protected override void OnGotFocus(EventArgs e) { base.OnGotFocus(e); Invalidate(); }

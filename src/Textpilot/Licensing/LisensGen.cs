@@ -89,7 +89,8 @@ namespace LisensGen
 
         public bool IsNotDemo(string licenseName, string licenseKey, int majorVersion)
         {
-            return CheckLicense(licenseName, licenseKey, majorVersion) && PopulateFromLicenseKey(licenseName, licenseKey).Time == 0;
+            LicenseOptions options;
+            return TryDecode(licenseName, licenseKey, out options) && options.MajorVersion == majorVersion && options.Time == 0;
         }
 
         public void MergeLicenseKeys(string[] licenseNames, string[] licenseKeys, out string mergedName, out string mergedKey)
