@@ -227,6 +227,11 @@ public class RibbonGroupFontTests : IDisposable
         Assert.Equal(5, Text.Selection.Length);
         Assert.Equal("+++++-----+", Marks(s => s.Bold || s.FontSize == 400 || s.ForeColor.ToArgb() == Color.Red.ToArgb()));
         Assert.Equal("-----+++++-", Marks(s => s.FontSize == 240 && s.ForeColor.ToArgb() == Text.ForeColor.ToArgb()));
+
+        Select(0, 0);
+        Text.Selection.Bold = true;
+        Click("Clear Formatting");
+        Assert.False(Text.Selection.Bold);
     }
 
     [Fact]

@@ -157,9 +157,9 @@ namespace linglyder
             int iStart = this._txTextControl.Selection.Start;
             int iEnd = iStart + this._txTextControl.Selection.Length;
 
-            int iStartPara = this._txTextControl.Paragraphs.GetItem(this._txTextControl.Selection.Start - 1).Number;
+            int iStartPara = this._txTextControl.Paragraphs.GetItem(this._txTextControl.Selection.Start).Number;
             int iEndPara = this._txTextControl.Paragraphs.GetItem(
-                this._txTextControl.Selection.Start + this._txTextControl.Selection.Length - 1).Number;
+                this._txTextControl.Selection.Start + Math.Max(this._txTextControl.Selection.Length - 1, 0)).Number;
             for (int i = iStartPara; i <= iEndPara; i++)
             {
 

@@ -197,10 +197,11 @@ namespace TXTextControl
         /// <summary>The paragraph with this one-based number.</summary>
         public Paragraph this[int number] { get { return All()[number - 1]; } }
 
-        /// <summary>The paragraph holding the zero-based position: the first or the last one for
-        /// a position before the text or past its end.</summary>
+        /// <summary>The paragraph holding the zero-based position: the last one for a position
+        /// past the end of the text. A position before the text is refused.</summary>
         public Paragraph GetItem(int textPosition)
         {
+            if (textPosition < 0) throw new ArgumentOutOfRangeException("textPosition");
             List<Paragraph> all = All();
             return all.Find(p => textPosition < p.Start - 1 + p.Length) ?? all[all.Count - 1];
         }
