@@ -23,7 +23,7 @@ namespace linglyder
         private Infragistics.Win.UltraWinToolbars.PopupMenuTool _pmtChangeCase;
         private Infragistics.Win.UltraWinToolbars.PopupMenuTool _pmtUnderline;
         private Infragistics.Win.UltraWinToolbars.StateButtonTool _stbBold;
-        private Infragistics.Win.UltraWinToolbars.StateButtonTool _sbtGrowFont;
+        private Infragistics.Win.UltraWinToolbars.StateButtonTool _stbGrowFont;
         private Infragistics.Win.UltraWinToolbars.StateButtonTool _stbItalic;
         private Infragistics.Win.UltraWinToolbars.StateButtonTool _stbShrinkFont;
         private Infragistics.Win.UltraWinToolbars.StateButtonTool _stbStrikeThrough;
@@ -55,7 +55,7 @@ namespace linglyder
             this._pmtChangeCase = (Infragistics.Win.UltraWinToolbars.PopupMenuTool)UtmUltraToolbarsManager.Tools["Change Case"];
             this._pmtUnderline = (Infragistics.Win.UltraWinToolbars.PopupMenuTool)UtmUltraToolbarsManager.Tools["UnderlineStyles"];
             this._stbBold = (Infragistics.Win.UltraWinToolbars.StateButtonTool)UtmUltraToolbarsManager.Tools["Bold"];
-            this._sbtGrowFont = (Infragistics.Win.UltraWinToolbars.StateButtonTool)UtmUltraToolbarsManager.Tools["Grow Font"];
+            this._stbGrowFont = (Infragistics.Win.UltraWinToolbars.StateButtonTool)UtmUltraToolbarsManager.Tools["Grow Font"];
             this._stbItalic = (Infragistics.Win.UltraWinToolbars.StateButtonTool)UtmUltraToolbarsManager.Tools["Italic"];
             this._stbShrinkFont = (Infragistics.Win.UltraWinToolbars.StateButtonTool)UtmUltraToolbarsManager.Tools["Shrink Font"];
             this._stbStrikeThrough = (Infragistics.Win.UltraWinToolbars.StateButtonTool)UtmUltraToolbarsManager.Tools["Strikethrough"];
@@ -91,7 +91,7 @@ namespace linglyder
             this._pcptTextHighlightColor.ToolClick += new ToolClickEventHandler(this.textHighlightColor_ToolClick);
             this._pcptTextHighlightColor.ToolValueChanged += new ToolEventHandler(this.textHighlightColor_ToolValueChanged);
             this._stbBold.ToolClick += new ToolClickEventHandler(this.bold_ToolClick);
-            this._sbtGrowFont.ToolClick += new ToolClickEventHandler(this.growFont_ToolClick);
+            this._stbGrowFont.ToolClick += new ToolClickEventHandler(this.growFont_ToolClick);
             this._stbItalic.ToolClick += new ToolClickEventHandler(this.italic_ToolClick);
             this._stbShrinkFont.ToolClick += new ToolClickEventHandler(this.shrinkFont_ToolClick);
             this._stbStrikeThrough.ToolClick += new ToolClickEventHandler(this.strikethrough_ToolClick);
@@ -164,7 +164,7 @@ namespace linglyder
             {
 
                 TXTextControl.Paragraph p = this._txTextControl.Paragraphs[i];
-                TXTextControl.ParagraphStyle para = this._txTextControl.ParagraphStyles.GetItem(p.FormattingStyle);
+                TXTextControl.ParagraphStyle style = this._txTextControl.ParagraphStyles.GetItem(p.FormattingStyle);
 
                 // In the first of several paragraphs, the selection is cut so it ends at that
                 // paragraph's end. The text before the selection start is left as it is.
@@ -185,17 +185,17 @@ namespace linglyder
                     }
                 }
 
-                this._txTextControl.Selection.Baseline = para.Baseline;
-                this._txTextControl.Selection.Bold = para.Bold;
-                this._txTextControl.Selection.FontName = para.FontName;
-                this._txTextControl.Selection.FontSize = para.FontSize;
-                this._txTextControl.Selection.ForeColor = para.ForeColor;
-                this._txTextControl.Selection.Italic = para.Italic;
-                this._txTextControl.Selection.ListFormat = para.ListFormat;
-                this._txTextControl.Selection.ParagraphFormat = para.ParagraphFormat;
-                this._txTextControl.Selection.Strikeout = para.Strikeout;
-                this._txTextControl.Selection.TextBackColor = para.TextBackColor;
-                this._txTextControl.Selection.Underline = para.Underline;
+                this._txTextControl.Selection.Baseline = style.Baseline;
+                this._txTextControl.Selection.Bold = style.Bold;
+                this._txTextControl.Selection.FontName = style.FontName;
+                this._txTextControl.Selection.FontSize = style.FontSize;
+                this._txTextControl.Selection.ForeColor = style.ForeColor;
+                this._txTextControl.Selection.Italic = style.Italic;
+                this._txTextControl.Selection.ListFormat = style.ListFormat;
+                this._txTextControl.Selection.ParagraphFormat = style.ParagraphFormat;
+                this._txTextControl.Selection.Strikeout = style.Strikeout;
+                this._txTextControl.Selection.TextBackColor = style.TextBackColor;
+                this._txTextControl.Selection.Underline = style.Underline;
 
                 // When the selection lies in one paragraph, the selection is never changed, so
                 // returning here leaves it as the user made it.
@@ -294,14 +294,14 @@ namespace linglyder
             try
             {
                 double dSize = System.Convert.ToDouble(this._cbtFontSize.Text);
-                // The later lines overwrite i only inside their own range, so i stays 0 for sizes
-                // of 72 and above. That makes those sizes use the default case.
-                int i = dSize < 12 ? 1 : 0;
-                i = dSize >= 12 && dSize < 28 ? 2 : (i);
-                i = dSize >= 28 && dSize < 36 ? 3 : (i);
-                i = dSize >= 36 && dSize < 48 ? 4 : (i);
-                i = dSize >= 48 && dSize < 72 ? 5 : (i);
-                switch (i)
+                // The later lines overwrite iRange only inside their own range, so iRange stays 0
+                // for sizes of 72 and above. That makes those sizes use the default case.
+                int iRange = dSize < 12 ? 1 : 0;
+                iRange = dSize >= 12 && dSize < 28 ? 2 : (iRange);
+                iRange = dSize >= 28 && dSize < 36 ? 3 : (iRange);
+                iRange = dSize >= 36 && dSize < 48 ? 4 : (iRange);
+                iRange = dSize >= 48 && dSize < 72 ? 5 : (iRange);
+                switch (iRange)
                 {
                     case 1:
                         {
@@ -350,9 +350,9 @@ namespace linglyder
             }
             // This is a state button, so a click leaves it checked. It is unchecked with its
             // handler detached so that unchecking does not run this method again.
-            this._sbtGrowFont.ToolClick -= new ToolClickEventHandler(this.growFont_ToolClick);
-            this._sbtGrowFont.Checked = false;
-            this._sbtGrowFont.ToolClick += new ToolClickEventHandler(this.growFont_ToolClick);
+            this._stbGrowFont.ToolClick -= new ToolClickEventHandler(this.growFont_ToolClick);
+            this._stbGrowFont.Checked = false;
+            this._stbGrowFont.ToolClick += new ToolClickEventHandler(this.growFont_ToolClick);
         }
 
         private void italic_ToolClick(object sender, Infragistics.Win.UltraWinToolbars.ToolClickEventArgs e)
@@ -372,13 +372,13 @@ namespace linglyder
             try
             {
                 double dSize = System.Convert.ToDouble(this._cbtFontSize.Text);
-                int i = dSize <= 12 ? 1 : 0;
-                i = dSize > 12 && dSize <= 28 ? 2 : (i);
-                i = dSize > 28 && dSize <= 36 ? 3 : (i);
-                i = dSize > 36 && dSize <= 48 ? 4 : (i);
-                i = dSize > 48 && dSize <= 72 ? 5 : (i);
-                i = dSize > 72 && dSize <= 80 ? 6 : (i);
-                switch (i)
+                int iRange = dSize <= 12 ? 1 : 0;
+                iRange = dSize > 12 && dSize <= 28 ? 2 : (iRange);
+                iRange = dSize > 28 && dSize <= 36 ? 3 : (iRange);
+                iRange = dSize > 36 && dSize <= 48 ? 4 : (iRange);
+                iRange = dSize > 48 && dSize <= 72 ? 5 : (iRange);
+                iRange = dSize > 72 && dSize <= 80 ? 6 : (iRange);
+                switch (iRange)
                 {
                     case 1:
                         {
@@ -571,13 +571,13 @@ namespace linglyder
             int iStart = this._txTextControl.Selection.Start;
             int iEnd = this._txTextControl.Selection.Length + this._txTextControl.Selection.Start;
             string strValue = "";
-            bool bTest = false;
-            bool bFirstSentence = false;
+            bool bCapitalizeNext = false;
+            bool bSentenceEnd = false;
             bool bFirstParagraph = false;
             // These show whether the first selected character starts a paragraph or a word, so
             // that character can be capitalized even though nothing before it was seen in the
             // loop.
-            bool bLastTest = this.FirstLetterOfParagraph(this._txTextControl.Selection.Start);
+            bool bFirstLetterOfParagraph = this.FirstLetterOfParagraph(this._txTextControl.Selection.Start);
             bool bFirstWord = this.FirstLetterOfWord(this._txTextControl.Selection.Start);
 
             for (int i = iStart; i <= iEnd - 1; i++)
@@ -591,23 +591,23 @@ namespace linglyder
                     // Change to Sentence Case
                     case 1:
                         {
-                            // A sentence end (. ! ?) followed by a space arms bTest. The next
-                            // non-space character is then capitalized. Any other character after
-                            // the end mark disarms it.
-                            if (bFirstSentence && strValue == " ")
-                                bTest = true;
+                            // A sentence end (. ! ?) followed by a space arms bCapitalizeNext. The
+                            // next non-space character is then capitalized. Any other character
+                            // after the end mark disarms it.
+                            if (bSentenceEnd && strValue == " ")
+                                bCapitalizeNext = true;
                             else
-                                bFirstSentence = false;
-                            if ((bLastTest || bFirstParagraph || bTest && strValue != " "))
+                                bSentenceEnd = false;
+                            if ((bFirstLetterOfParagraph || bFirstParagraph || bCapitalizeNext && strValue != " "))
                             {
                                 this.ChangeText(strValue.ToUpper());
-                                bFirstSentence = false;
-                                bTest = false;
+                                bSentenceEnd = false;
+                                bCapitalizeNext = false;
                                 // Flags are cleared only on a letter. A leading digit or symbol is
                                 // passed over, and the next letter is capitalized instead.
                                 if (Char.IsLetter(strValue, 0))
                                 {
-                                    bLastTest = false;
+                                    bFirstLetterOfParagraph = false;
                                     bFirstParagraph = false;
                                 }
                             }
@@ -618,7 +618,7 @@ namespace linglyder
                             // A line break counts as the start of a new paragraph, so the next
                             // letter is capitalized.
                             bFirstParagraph = strValue == System.Environment.NewLine ? true : bFirstParagraph;
-                            bFirstSentence = strValue == "." || strValue == "!" || strValue == "?" ? true : bFirstSentence;
+                            bSentenceEnd = strValue == "." || strValue == "!" || strValue == "?" ? true : bSentenceEnd;
                             break;
                         }
                     // Change to lowercase
@@ -638,11 +638,11 @@ namespace linglyder
                         {
                             // Any non-letter, such as a space or punctuation, marks a word
                             // boundary. The next letter will then be uppercased.
-                            bTest = !Char.IsLetter(strValue, 0) ? true : bTest;
-                            if ((bFirstWord || bFirstParagraph || bTest && Char.IsLetter(strValue, 0)))
+                            bCapitalizeNext = !Char.IsLetter(strValue, 0) ? true : bCapitalizeNext;
+                            if ((bFirstWord || bFirstParagraph || bCapitalizeNext && Char.IsLetter(strValue, 0)))
                             {
                                 this.ChangeText(strValue.ToUpper());
-                                bTest = false;
+                                bCapitalizeNext = false;
                                 if (Char.IsLetter(strValue, 0))
                                 {
                                     bFirstWord = false;
