@@ -255,7 +255,7 @@ namespace linglyder
         {
             // Only Return applies the typed size. A value that does not convert shows a message,
             // and the box is reset to the selection's size, or left empty when sizes are mixed.
-            if (e.KeyData == Keys.Return || e.KeyData == System.Windows.Forms.Keys.Return)
+            if (e.KeyData == Keys.Return)
             {
                 try
                 {
@@ -704,10 +704,10 @@ namespace linglyder
             this._stbUnderlineDoubledWordsOnly.ToolClick -= new ToolClickEventHandler(this.underline_doubledWordsOnly_ToolClick);
             this._stbUnderlineSingle.ToolClick -= new ToolClickEventHandler(this.underline_single_ToolClick);
             this._stbUnderlineSingleWordsOnly.ToolClick -= new ToolClickEventHandler(this.underline_singleWordsOnly_ToolClick);
-            this._stbUnderlineDouble.Checked = (int)FontUnderlineStyle.Doubled == (int)fusCurrentFontUnderlineStyle;
-            this._stbUnderlineDoubledWordsOnly.Checked = (int)FontUnderlineStyle.DoubledWordsOnly == (int)fusCurrentFontUnderlineStyle;
-            this._stbUnderlineSingle.Checked = (int)FontUnderlineStyle.Single == (int)fusCurrentFontUnderlineStyle;
-            this._stbUnderlineSingleWordsOnly.Checked = (int)FontUnderlineStyle.SingleWordsOnly == (int)fusCurrentFontUnderlineStyle;
+            this._stbUnderlineDouble.Checked = FontUnderlineStyle.Doubled == fusCurrentFontUnderlineStyle;
+            this._stbUnderlineDoubledWordsOnly.Checked = FontUnderlineStyle.DoubledWordsOnly == fusCurrentFontUnderlineStyle;
+            this._stbUnderlineSingle.Checked = FontUnderlineStyle.Single == fusCurrentFontUnderlineStyle;
+            this._stbUnderlineSingleWordsOnly.Checked = FontUnderlineStyle.SingleWordsOnly == fusCurrentFontUnderlineStyle;
             this._stbUnderlineDouble.ToolClick += new ToolClickEventHandler(this.underline_double_ToolClick);
             this._stbUnderlineDoubledWordsOnly.ToolClick += new ToolClickEventHandler(this.underline_doubledWordsOnly_ToolClick);
             this._stbUnderlineSingle.ToolClick += new ToolClickEventHandler(this.underline_single_ToolClick);
@@ -754,13 +754,13 @@ namespace linglyder
                 // A highlight or font colour pick stays armed only while there is a selection or
                 // the text length has not changed since the last refresh. Typing or deleting with
                 // an empty selection disarms it.
-                this._pcptTextHighlightColor.Checked = ((this._txTextControl.Selection.Length != 0 || this._iTextLength == this._txTextControl.Text.Length) && this._pcptTextHighlightColor.Checked ? true : false);
+                this._pcptTextHighlightColor.Checked = ((this._txTextControl.Selection.Length != 0 || this._iTextLength == this._txTextControl.Text.Length) && this._pcptTextHighlightColor.Checked);
                 this._pcptTextHighlightColor.ToolValueChanged -= new ToolEventHandler(this.textHighlightColor_ToolValueChanged);
                 // While a colour is armed, the picker keeps the chosen colour. Otherwise it shows
                 // the selection's colour.
                 this._pcptTextHighlightColor.SelectedColor = (!this._pcptTextHighlightColor.Checked ? this._txTextControl.Selection.TextBackColor : this._pcptTextHighlightColor.SelectedColor);
                 this._pcptTextHighlightColor.ToolValueChanged += new ToolEventHandler(this.textHighlightColor_ToolValueChanged);
-                this._pcptFontColor.Checked = ((this._txTextControl.Selection.Length != 0 || this._iTextLength == this._txTextControl.Text.Length) && this._pcptFontColor.Checked ? true : false);
+                this._pcptFontColor.Checked = ((this._txTextControl.Selection.Length != 0 || this._iTextLength == this._txTextControl.Text.Length) && this._pcptFontColor.Checked);
                 this._pcptFontColor.ToolValueChanged -= new ToolEventHandler(this.fontColor_ToolValueChanged);
                 this._pcptFontColor.SelectedColor = (!this._pcptFontColor.Checked ? this._txTextControl.Selection.ForeColor : this._pcptFontColor.SelectedColor);
                 this._pcptFontColor.ToolValueChanged += new ToolEventHandler(this.fontColor_ToolValueChanged);
