@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Cryptography;
 using System.Security.Principal;
@@ -75,10 +74,7 @@ namespace Textpilot.Licensing
             {
                 XElement allInfoLinks = XElement.Load(TPREDIRECTSURL + "InfoLinks.xml");
 
-                var linkElement = from el in allInfoLinks.Elements("Link")
-                                  select el;
-
-                foreach (var element in linkElement)
+                foreach (var element in allInfoLinks.Elements("Link"))
                 {
                     if (element.Attribute("id").Value.Equals("2"))
                     {
@@ -299,27 +295,27 @@ namespace Textpilot.Licensing
         {
             var networkIniCommonTP = Directory.GetFiles(_textpilotCommonDataFolder, "network.ini", SearchOption.TopDirectoryOnly);
             var networkIniCommonIxraRel = Directory.GetFiles(_ixrarelCommonDataFolder, "network.ini", SearchOption.TopDirectoryOnly);
-            string[] licFilesInWriteDir = GetLicFiles(_licenseReadDirectory);
+            string[] licFilesInReadDir = GetLicFiles(_licenseReadDirectory);
 
-            if (licFilesInWriteDir.Length > 1)
+            if (licFilesInReadDir.Length > 1)
             {
                 _isSchoolInstall = false;
                 return;
             }
 
-            if (licFilesInWriteDir.Length == 0 && networkIniCommonTP.Length == 0 && networkIniCommonIxraRel.Length == 0)
+            if (licFilesInReadDir.Length == 0 && networkIniCommonTP.Length == 0 && networkIniCommonIxraRel.Length == 0)
             {
                 _isSchoolInstall = false;
                 return;
             }
 
-            if (licFilesInWriteDir.Length == 0)
+            if (licFilesInReadDir.Length == 0)
             {
                 _isSchoolInstall = true;
                 return;
             }
 
-            if (IsNullOrSchoolLicense(licFilesInWriteDir[0]))
+            if (IsNullOrSchoolLicense(licFilesInReadDir[0]))
                 _isSchoolInstall = true;
             else
                 _isSchoolInstall = false;
@@ -380,8 +376,8 @@ namespace Textpilot.Licensing
 
         private bool IsLicensesInDirectory(string directory)
         {
-            string[] licFilesInTextPilot = Directory.GetFiles(directory, "*.lic", SearchOption.TopDirectoryOnly);
-            return licFilesInTextPilot.Length > 0;
+            string[] licFilesInDirectory = Directory.GetFiles(directory, "*.lic", SearchOption.TopDirectoryOnly);
+            return licFilesInDirectory.Length > 0;
         }
 
         public LoadedLicense LoadLocalLicense()
